@@ -5,7 +5,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -30,7 +29,7 @@ namespace hollow
         {
             if (texture == null)
             {
-                texture = A.Content.Load<Texture2D>(name);
+                texture = hollow.A.Content.Load<Texture2D>(name);
             }
         }
 
@@ -78,7 +77,7 @@ namespace hollow
             Aim.Normalize();
 
             var r = new Random();
-            if (A.intro <= 0)
+            if (hollow.A.intro <= 0)
             {
                 // A fresh press or a trigger crossing 0.5 fires one type 1 shot. Comparing with
                 // the previous frame's state keeps a held button from firing again.
