@@ -119,11 +119,12 @@ namespace hollow
             var weight = Vector2.One;
 
             // The collision pass may change Velocity. A changed Y means ground or ceiling was hit,
-            // so the pawn is moved by only the difference and its vertical speed is zeroed.
+            // so the pawn is moved by the clipped value, which puts it flush against the cell, and
+            // its vertical speed is zeroed.
             hollow.Tree.RunCollision(ref Dimensions, ref Velocity, ref weight);
             if (Velocity.Y != velY)
             {
-                Dimensions += new Vector2(0, Velocity.Y - velY);
+                Dimensions += new Vector2(0, Velocity.Y);
                 Velocity.Y = 0;
             }
 

@@ -168,9 +168,7 @@ namespace hollow
                 C[0] = new QuadBox(this, GetPerlin(toState, Pos));
                 C[1] = new QuadBox(this, GetPerlin(toState, new Vector2(Pos.X + Size.X / 2, Pos.Y)));
                 C[2] = new QuadBox(this, GetPerlin(toState, new Vector2(Pos.X, Pos.Y + Size.Y / 2)));
-                // The fourth sample is taken at Pos+Size, the far corner, not at the centre of the
-                // bottom-right quadrant.
-                C[3] = new QuadBox(this, GetPerlin(toState, Pos + Size));
+                C[3] = new QuadBox(this, GetPerlin(toState, Pos + Size / 2));
 
             }
             else

@@ -442,7 +442,7 @@ namespace hollow
 
             foreach (Player p in Players) p.Update();
             if (key.IsKeyDown(Keys.F1) && keyPrev.IsKeyUp(Keys.F1)) ShowHelp = !ShowHelp;
-            if (key.IsKeyDown(Keys.F2) && keyPrev.IsKeyUp(Keys.F2) || key.IsKeyDown(Keys.F2) && keyPrev.IsKeyUp(Keys.F2) || key.IsKeyDown(Keys.Enter) && keyPrev.IsKeyUp(Keys.Enter) && key.IsKeyDown(Keys.LeftAlt)) graphics.ToggleFullScreen();
+            if (key.IsKeyDown(Keys.F2) && keyPrev.IsKeyUp(Keys.F2) || key.IsKeyDown(Keys.F10) && keyPrev.IsKeyUp(Keys.F10) || key.IsKeyDown(Keys.Enter) && keyPrev.IsKeyUp(Keys.Enter) && key.IsKeyDown(Keys.LeftAlt)) graphics.ToggleFullScreen();
             if (key.IsKeyDown(Keys.M) && keyPrev.IsKeyUp(Keys.M)) music = !music;
             
             
