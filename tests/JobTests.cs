@@ -1,0 +1,345 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace hollow.Tests
+{
+    /// <summary>
+    /// One test a job of ../shared/jobs.md (numbered as there), through the running game.
+    /// </summary>
+    [Collection("game")]
+    public class JobTests
+    {
+        readonly GameFixture f;
+        hollow Game => f.Game;
+        static Pawn Player => hollow.Players[0];
+
+        public JobTests(GameFixture fixture) { f = fixture; }
+
+        static byte State(float x, float y)
+        {
+            hollow.Tree.GetBox(new Vector2(x, y), out QuadBox box);
+            return box.State;
+        }
+
+        static MouseState Click(bool left, bool right) => new MouseState(0, 0, 0,
+            left ? ButtonState.Pressed : ButtonState.Released, ButtonState.Released,
+            right ? ButtonState.Pressed : ButtonState.Released, ButtonState.Released, ButtonState.Released);
+
+        // A noise with no rock where the shots below land, so that their cuts there are exact.
+        static readonly Tools.PerlinNoise Quiet = Enumerable.Range(0, 5000).Select(s => new Tools.PerlinNoise(s)).First(n =>
+        {
+            QuadTree.Perlin = n;
+            for (int x = -16; x <= 48; x++)
+                for (int y = -16; y <= 32; y++)
+                    if (Noise.Rock(new Vector2(x, y))) return false;
+            return true;
+        });
+
+        /// <summary>
+        /// A room of air from (-24,-24) to (24,8) in solid ground, the player standing on its
+        /// floor at (0,3), the intro over and no input.
+        /// </summary>
+        Pawn Arena()
+        {
+            QuadTree.Perlin = Quiet;
+            hollow.Tree.Reset();
+            hollow.Tree.Cut(new AABB(-24, -24, 48, 32), 1, false);
+            Player.Dimensions = new AABB(0, 3, 5, 5);
+            Player.Velocity = Vector2.Zero;
+            Player.Rockets.Clear();
+            hollow.key = hollow.keyPrev = new KeyboardState();
+            hollow.mouse = hollow.mousePrev = new MouseState();
+            hollow.MouseAim = false;
+            Game.intro = 0;
+            return Player;
+        }
+
+        [Fact]
+        public void J01_Start_LoadsContentAndAudio_ThenTheIntroFadesIntoTheFirstStory() => f.Run(() =>
+        {
+            Assert.All(new object[] { hollow.pixel, hollow.bob, hollow.cake, hollow.aim, hollow.gameFont, Pawn.texture }, Assert.NotNull);
+            Assert.Equal(1280, hollow.graphics.PreferredBackBufferWidth);
+            Assert.Same(Audio.Active, Game.Components.OfType<Audio>().Single());
+            Assert.All(new object[] { Audio.Active.audioEngine, Audio.Active.sb_sfx, Audio.Active.wb_sfx }, Assert.NotNull);
+            Assert.Single(hollow.Players);
+            Assert.Equal(17, hollow.Stories.Count);
+
+            hollow.ShowHelp = false;
+            hollow.Stories[0].Enabled = false;
+            Game.intro = 2;
+            Game.RunOneFrame();
+            Game.RunOneFrame();
+            Assert.Equal(0, Game.intro);
+            Assert.False(hollow.Stories[0].Enabled);
+            Game.RunOneFrame();
+            Assert.True(hollow.Stories[0].Enabled);
+        });
+
+        [Fact]
+        public void J02_World_ResetCutsTheStartCave_AndNoiseCutsLeaveRock() => f.Run(() =>
+        {
+            Game.Reset();
+            Assert.Equal(1, State(-15, -8));
+            Assert.True(State(0, 30) >= QuadState.Solid);
+
+            var rock = Noise.Find(p => Enumerable.Range(-8, 17).All(dx => Enumerable.Range(-8, 17).All(dy => Noise.Rock(p + new Vector2(dx, dy)))));
+            hollow.Tree.Cut(new AABB(rock.X - 4, rock.Y - 4, 8, 8), 1, true);
+            Assert.Equal(3, State(rock.X, rock.Y));
+        });
+
+        [Fact]
+        public void J03_Walk_DAndAMoveThePlayer_AndAWallStopsIt() => f.Run(() =>
+        {
+            var p = Arena();
+            hollow.key = new KeyboardState(Keys.D);
+            p.Update();
+            Assert.Equal(0.4f, p.Dimensions.Min.X, 3);
+            for (int i = 0; i < 100; i++) p.Update();
+            Assert.Equal(24f, p.Dimensions.Max.X, 3);
+
+            hollow.key = new KeyboardState(Keys.A);
+            p.Update();
+            Assert.Equal(23.6f, p.Dimensions.Max.X, 3);
+        });
+
+        [Fact]
+        public void J03_Fall_ThePlayerLandsFlushOnTheFloor_AndStaysStill() => f.Run(() =>
+        {
+            var p = Arena();
+            p.Dimensions = new AABB(0, -10, 5, 5);
+            for (int i = 0; i < 60; i++) p.Update();
+            var y = p.Dimensions.Min.Y;
+            Assert.Equal(3f, y, 3);
+
+            for (int i = 0; i < 6; i++)
+            {
+                p.Update();
+                Assert.Equal(y, p.Dimensions.Min.Y);
+            }
+        });
+
+        [Fact]
+        public void J04_Jump_AFreshWOnTheGroundJumps_ButNotInMidAir() => f.Run(() =>
+        {
+            var p = Arena();
+            hollow.key = new KeyboardState(Keys.W);
+            p.Update();
+            Assert.Equal(-1.6f, p.Velocity.Y);
+
+            p.Update();
+            Assert.Equal(-1.55f, p.Velocity.Y, 3);
+        });
+
+        [Fact]
+        public void J05_Aim_FollowsTheMouseInWorldSpace() => f.Run(() =>
+        {
+            var p = Arena();
+            hollow.MouseAim = true;
+            hollow.mouse = new MouseState(900, 200, 0, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+            var expected = Vector2.Normalize(hollow.MouseWorld - p.Dimensions.Min);
+
+            p.Update();
+
+            Assert.Equal(expected.X, p.Aim.X, 4);
+            Assert.Equal(expected.Y, p.Aim.Y, 4);
+        });
+
+        [Fact]
+        public void J06_Dig_ALeftClickShotTurnsTheGroundItHitsToAir() => f.Run(() =>
+        {
+            var p = Arena();
+            p.Aim = new Vector2(0, 1);
+            hollow.mouse = Click(true, false);
+            p.Update();
+            var shot = Assert.Single(p.Rockets);
+            Assert.Equal(1, shot.State);
+
+            for (int i = 0; i < 50 && !shot.Done; i++) shot.Update();
+
+            Assert.True(shot.Done);
+            Assert.True(shot.Position.Y > 8);
+            Assert.Equal(1, State(shot.Position.X, shot.Position.Y));
+        });
+
+        [Fact]
+        public void J06_Dig_AShotLeavingTheWorldGrowsTheTreeTowardIt() => f.Run(() =>
+        {
+            Arena();
+            var shot = new Rocket(1) { Position = new Vector2(100, 3), Velocity = new Vector2(2, 0) };
+
+            shot.Update();
+
+            Assert.Equal(new AABB(-32, -32, 128, 128), hollow.Tree.Dimensions);
+        });
+
+        [Fact]
+        public void J07_Build_ARightClickShotFillsGroundWhereItLands_ButNotNextToThePlayer() => f.Run(() =>
+        {
+            var p = Arena();
+            p.Dimensions = new AABB(-20, 3, 5, 5);
+            p.Aim = new Vector2(1, 0);
+            hollow.mouse = Click(false, true);
+            p.Update();
+            var shot = Assert.Single(p.Rockets);
+            Assert.Equal(2, shot.State);
+            for (int i = 0; i < 50 && !shot.Done; i++) shot.Update();
+            Assert.True(shot.Done);
+            Assert.Contains(Enumerable.Range(14, 9), x => State(x + 0.5f, shot.Position.Y) >= QuadState.Solid);
+
+            p = Arena();
+            var cells = hollow.Tree.root.Count();
+            var near = new Rocket(2) { Position = p.Dimensions.Min, Velocity = new Vector2(0, 2) };
+            for (int i = 0; i < 50 && !near.Done; i++) near.Update();
+            Assert.True(near.Done);
+            Assert.Equal(cells, hollow.Tree.root.Count());
+            Assert.Equal(1, State(0.5f, 7));
+        });
+
+        [Fact]
+        public void J08_Elevation_IsMinusYOverEight_AndTheHighestIsKept() => f.Run(() =>
+        {
+            Arena();
+            Player.Dimensions = new AABB(0, -800, 5, 5);
+            Game.RunOneFrame();
+            Assert.Equal(100f, hollow.Elevation);
+            var max = hollow.ElevactionMax;
+            Assert.True(max >= 100f);
+
+            Player.Dimensions = new AABB(0, 3, 5, 5);
+            Game.RunOneFrame();
+            Assert.Equal(-0.375f, hollow.Elevation);
+            Assert.Equal(max, hollow.ElevactionMax);
+        });
+
+        [Fact]
+        public void J09_Story_ShowsItsLinesInOrder_AndAHeightStoryWaitsForTheClimb() => f.Run(() =>
+        {
+            var story = new Storyteller(false) { "one", "two" } ;
+            story.Enabled = true;
+            var shown = new List<int> { story.Index };
+            for (int i = 0; i < 2000 && !story.Done; i++)
+            {
+                story.Update();
+                if (shown.Last() != story.Index) shown.Add(story.Index);
+            }
+            Assert.True(story.Done);
+            Assert.Equal(new[] { -1, 0, 1, 2 }, shown);
+
+            var climb = new Storyteller(true) { "one", "two" };
+            climb.Enabled = true;
+            hollow.Elevation = 11;
+            for (int i = 0; i < 1000; i++) climb.Update();
+            Assert.Equal(0, climb.Index);
+            hollow.Elevation = 16;
+            for (int i = 0; i < 1000; i++) climb.Update();
+            Assert.Equal(0, climb.Index);
+            hollow.Elevation = 16.5f;
+            for (int i = 0; i < 1000; i++) climb.Update();
+            Assert.Equal(1, climb.Index);
+        });
+
+        [Fact]
+        public void J10_Ending_BackAtTheStartBobTellsTheHeight_ThenTheGunTurnsSuper() => f.Run(() =>
+        {
+            var bob = hollow.Stories[2];
+            var lines = bob.ToArray();
+            try
+            {
+                Arena();
+                Player.Dimensions = new AABB(0, 0, 5, 5);
+                hollow.ElevactionMax = 1234;
+                hollow.Stories[1].Index = 95;
+                Game.RunOneFrame();
+                Assert.True(hollow.Stories[1].Done);
+                Assert.True(bob.Enabled);
+                Assert.Equal("Wow really? 1234 meters?", bob[1]);
+                Assert.Equal("but I heard it's at about 1254 meters height", bob[3]);
+
+                for (int i = 0; i < 20000 && !bob.Done; i++) bob.Update();
+                Game.RunOneFrame();
+                Assert.True(Player.SuperGun);
+            }
+            finally
+            {
+                Player.SuperGun = false;
+                Camera.A.Zoom = 0.2f;
+                hollow.Stories[1].Index = -1;
+                hollow.Stories[1].Done = bob.Enabled = bob.Done = false;
+                bob.Clear();
+                bob.AddRange(lines);
+            }
+        });
+
+        [Fact]
+        public void J11_J12_J13_F1Help_F2F10AltEnterFullscreen_EscapeLeaves_MMusic() => f.Run(() =>
+        {
+            const int F1 = 0x4000003A, F2 = 0x4000003B, F10 = 0x40000043, Enter = 13, LeftAlt = 0x400000E2, Escape = 27, M = 'm';
+            void Press(params int[] keys)
+            {
+                f.Key(true, keys);
+                Game.RunOneFrame();
+                f.Key(false, keys);
+                Game.RunOneFrame();
+            }
+            var music = typeof(hollow).GetField("music", BindingFlags.NonPublic | BindingFlags.Instance);
+            var help = hollow.ShowHelp;
+            var full = hollow.graphics.IsFullScreen;
+
+            Press(F1);
+            Assert.NotEqual(help, hollow.ShowHelp);
+            Press(F1);
+            Press(F2);
+            Assert.NotEqual(full, hollow.graphics.IsFullScreen);
+            Press(F10);
+            Assert.Equal(full, hollow.graphics.IsFullScreen);
+            Press(LeftAlt, Enter);
+            Assert.True(hollow.graphics.IsFullScreen);
+            Press(Escape);
+            Assert.False(hollow.graphics.IsFullScreen);
+            Press(M);
+            Assert.False((bool)music.GetValue(Game));
+            Press(M);
+            Assert.True((bool)music.GetValue(Game));
+        });
+
+        [Fact]
+        public void J13_Sounds_EveryCueThatTheGamePlaysIsInTheBank() => f.Run(() =>
+        {
+            foreach (var cue in new[] { "hollow", "blunt", "shoot", "jump", "fail", "build", "explode", "text" })
+                Audio.Active.PlayCue(cue);
+            Assert.Throws<ArgumentException>(() => Audio.Active.PlayCue("none"));
+
+            var music = Audio.Active.sb_sfx.GetCue("hollow");
+            music.Play();
+            Assert.True(music.IsPlaying);
+        });
+
+        [Fact]
+        public void J15_Upkeep_PastTwentyThousandCellsTheTreeKeepsThePlayersQuarter() => f.Run(() =>
+        {
+            var p = Arena();
+            p.Dimensions = new AABB(4, 3, 5, 5);
+            void Split(QuadBox box, int depth)
+            {
+                if (depth == 0) return;
+                if (box.C == null) box.Populate(box.State, false, Vector2.Zero, Vector2.One);
+                foreach (var c in box.C) Split(c, depth - 1);
+            }
+            Split(hollow.Tree.root, 7);
+            Assert.True(hollow.Tree.root.Count() > 20000);
+            var points = Enumerable.Range(0, 64).Select(i => new Vector2(i % 8 * 4 + 1.5f, i / 8 * 4 + 1.5f)).ToArray();
+            var states = points.Select(v => State(v.X, v.Y)).ToArray();
+
+            Game.RunOneFrame();
+
+            Assert.Equal(new AABB(0, 0, 32, 32), hollow.Tree.Dimensions);
+            Assert.True(hollow.Tree.root.Count() < 20000);
+            Assert.Equal(states, points.Select(v => State(v.X, v.Y)));
+        });
+    }
+}
