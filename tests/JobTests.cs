@@ -26,6 +26,12 @@ namespace hollow.Tests
             return box.State;
         }
 
+        static void Fly(Rocket shot)
+        {
+            for (int i = 0; i < 50 && !shot.Done; i++) shot.Update();
+            Assert.True(shot.Done);
+        }
+
         static MouseState Click(bool left, bool right) => new MouseState(0, 0, 0,
             left ? ButtonState.Pressed : ButtonState.Released, ButtonState.Released,
             right ? ButtonState.Pressed : ButtonState.Released, ButtonState.Released, ButtonState.Released);
@@ -159,9 +165,8 @@ namespace hollow.Tests
             var shot = Assert.Single(p.Rockets);
             Assert.Equal(1, shot.State);
 
-            for (int i = 0; i < 50 && !shot.Done; i++) shot.Update();
+            Fly(shot);
 
-            Assert.True(shot.Done);
             Assert.True(shot.Position.Y > 8);
             Assert.Equal(1, State(shot.Position.X, shot.Position.Y));
         });
@@ -187,15 +192,13 @@ namespace hollow.Tests
             p.Update();
             var shot = Assert.Single(p.Rockets);
             Assert.Equal(2, shot.State);
-            for (int i = 0; i < 50 && !shot.Done; i++) shot.Update();
-            Assert.True(shot.Done);
+            Fly(shot);
             Assert.Contains(Enumerable.Range(14, 9), x => State(x + 0.5f, shot.Position.Y) >= QuadState.Solid);
 
             p = Arena();
             var cells = hollow.Tree.root.Count();
             var near = new Rocket(2) { Position = p.Dimensions.Min, Velocity = new Vector2(0, 2) };
-            for (int i = 0; i < 50 && !near.Done; i++) near.Update();
-            Assert.True(near.Done);
+            Fly(near);
             Assert.Equal(cells, hollow.Tree.root.Count());
             Assert.Equal(1, State(0.5f, 7));
         });
