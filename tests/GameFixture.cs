@@ -82,6 +82,12 @@ namespace hollow.Tests
                 var e = new KeyEvent { Type = down ? 0x300u : 0x301u, State = (byte)(down ? 1 : 0), Sym = sym };
                 Assert.Equal(1, SDL_PushEvent(ref e));
             }
+            Pump();
+        }
+
+        // MonoGame's SDL event loop, which RunOneFrame never calls: it reads keys and gamepads.
+        public void Pump()
+        {
             var platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
             platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(platform, null);
         }

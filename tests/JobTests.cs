@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -320,6 +321,52 @@ namespace hollow.Tests
             var music = Audio.Active.sb_sfx.GetCue("hollow");
             music.Play();
             Assert.True(music.IsPlaying);
+        });
+
+        [DllImport("SDL2")] static extern int SDL_JoystickAttachVirtual(int type, int axes, int buttons, int hats);
+        [DllImport("SDL2")] static extern int SDL_JoystickDetachVirtual(int index);
+        [DllImport("SDL2")] static extern IntPtr SDL_JoystickOpen(int index);
+        [DllImport("SDL2")] static extern void SDL_JoystickClose(IntPtr pad);
+        [DllImport("SDL2")] static extern int SDL_JoystickSetVirtualButton(IntPtr pad, int button, byte value);
+        [DllImport("SDL2")] static extern int SDL_JoystickSetVirtualAxis(IntPtr pad, int axis, short value);
+
+        [Fact]
+        public void J14_Gamepad_DPadMoves_AJumps_TriggersDigAndBuild_RightStickAims() => f.Run(() =>
+        {
+            const int A = 0, DPadRight = 14, RightY = 3, LeftTrigger = 4, RightTrigger = 5;
+            var index = SDL_JoystickAttachVirtual(1, 6, 15, 0);
+            var pad = SDL_JoystickOpen(index);
+            void Frame(int button, int axis, short value)
+            {
+                for (int b = 0; b < 15; b++) SDL_JoystickSetVirtualButton(pad, b, (byte)(b == button ? 1 : 0));
+                for (int a = 0; a < 6; a++) SDL_JoystickSetVirtualAxis(pad, a, a == axis ? value : (short)0);
+                f.Pump();
+                Game.RunOneFrame();
+            }
+            try
+            {
+                var p = Arena();
+                hollow.MouseAim = true;
+                Frame(DPadRight, RightY, short.MinValue);
+                Assert.True(GamePad.GetState(PlayerIndex.One).IsConnected);
+                Assert.Equal(0.4f, p.Dimensions.Min.X, 3);
+                Assert.Equal(new Vector2(0, -1), p.Aim);
+                Assert.False(hollow.MouseAim);
+
+                Frame(A, -1, 0);
+                Assert.Equal(-1.6f, p.Velocity.Y);
+
+                Frame(-1, RightTrigger, short.MaxValue);
+                Frame(-1, LeftTrigger, short.MaxValue);
+                Assert.Equal(new[] { 1, 2 }, p.Rockets.Select(r => (int)r.State));
+            }
+            finally
+            {
+                Frame(-1, -1, 0);
+                SDL_JoystickClose(pad);
+                SDL_JoystickDetachVirtual(index);
+                f.Pump();
+            }
         });
 
         [Fact]
