@@ -33,9 +33,18 @@ namespace hollow.Tests
             Assert.True(shot.Done);
         }
 
-        static MouseState Click(bool left, bool right) => new MouseState(0, 0, 0,
-            left ? ButtonState.Pressed : ButtonState.Released, ButtonState.Released,
-            right ? ButtonState.Pressed : ButtonState.Released, ButtonState.Released, ButtonState.Released);
+        // A fresh left (dig, state 1) or right (build, state 2) click along aim, flown until done.
+        static Rocket Shoot(Pawn p, Vector2 aim, byte state)
+        {
+            p.Aim = aim;
+            hollow.mouse = new MouseState(0, 0, 0, state == 1 ? ButtonState.Pressed : ButtonState.Released, ButtonState.Released,
+                state == 2 ? ButtonState.Pressed : ButtonState.Released, ButtonState.Released, ButtonState.Released);
+            p.Update();
+            var shot = Assert.Single(p.Rockets);
+            Assert.Equal(state, shot.State);
+            Fly(shot);
+            return shot;
+        }
 
         // A noise with no rock where the shots below land, so that their cuts there are exact.
         static readonly Tools.PerlinNoise Quiet = Enumerable.Range(0, 5000).Select(s => new Tools.PerlinNoise(s)).First(n =>
@@ -159,14 +168,7 @@ namespace hollow.Tests
         [Fact]
         public void J06_Dig_ALeftClickShotTurnsTheGroundItHitsToAir() => f.Run(() =>
         {
-            var p = Arena();
-            p.Aim = new Vector2(0, 1);
-            hollow.mouse = Click(true, false);
-            p.Update();
-            var shot = Assert.Single(p.Rockets);
-            Assert.Equal(1, shot.State);
-
-            Fly(shot);
+            var shot = Shoot(Arena(), new Vector2(0, 1), 1);
 
             Assert.True(shot.Position.Y > 8);
             Assert.Equal(1, State(shot.Position.X, shot.Position.Y));
@@ -188,12 +190,7 @@ namespace hollow.Tests
         {
             var p = Arena();
             p.Dimensions = new AABB(-20, 3, 5, 5);
-            p.Aim = new Vector2(1, 0);
-            hollow.mouse = Click(false, true);
-            p.Update();
-            var shot = Assert.Single(p.Rockets);
-            Assert.Equal(2, shot.State);
-            Fly(shot);
+            var shot = Shoot(p, new Vector2(1, 0), 2);
             Assert.Contains(Enumerable.Range(14, 9), x => State(x + 0.5f, shot.Position.Y) >= QuadState.Solid);
 
             p = Arena();
