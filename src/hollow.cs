@@ -465,7 +465,7 @@ namespace hollow
             if (Elevation >= 10000) Stories[4].Enabled = true;
             if (Elevation >= 12500)
             {
-                Stories[5].Enabled = true;
+                Stories[16].Enabled = true;
                 if (!blunt) { blunt = true; Audio.Active.PlayCue("blunt"); }
             }
             if (Elevation >= 30000) Stories[5].Enabled = true;

@@ -242,6 +242,21 @@ namespace hollow.Tests
             hollow.Elevation = 16.5f;
             for (int i = 0; i < 1000; i++) climb.Update();
             Assert.Equal(1, climb.Index);
+
+            // At 12500 m, where the sky has turned green, the last story, the surface's, begins.
+            try
+            {
+                Arena();
+                Player.Dimensions = new AABB(0, -100000, 5, 5);
+                Game.RunOneFrame();
+                Assert.True(hollow.Stories[16].Enabled);
+            }
+            finally
+            {
+                for (int i = 3; i < hollow.Stories.Count; i++) hollow.Stories[i].Enabled = false;
+                Player.Dimensions = new AABB(0, 3, 5, 5);
+                hollow.Elevation = 0;
+            }
         });
 
         [Fact]
