@@ -113,7 +113,7 @@ namespace hollow
             foreach (var rocket in Rockets)
                 rocket.Update();
 
-            // CanJump is cleared here and not set again anywhere in this method.
+            // CanJump is cleared here; the collision pass below sets it again on landing.
             CanJump = false;
             var velY = Velocity.Y;
             var weight = Vector2.One;

@@ -501,6 +501,8 @@ namespace hollow
                 {
                     // Velocity is clipped so the box stops flush against the cell's edge.
                     velocity.Y = (area.Top) - source.Bottom;
+                    // Landing on the cell lets the player jump.
+                    hollow.Players[0].CanJump = true;
                 }
                 else if (right < bottom && right < left)
                 {
@@ -512,10 +514,8 @@ namespace hollow
                 }
                 else
                 {
-                    // Uses source.Y, which equals source.Top; this branch also allows the player
-                    // to jump.
+                    // Uses source.Y, which equals source.Top.
                     velocity.Y = area.Bottom - source.Y;
-                    hollow.Players[0].CanJump = true;
                 }
             }
 

@@ -131,6 +131,7 @@ namespace hollow.Tests
             for (int i = 0; i < 60; i++) p.Update();
             var y = p.Dimensions.Min.Y;
             Assert.Equal(3f, y, 3);
+            Assert.True(p.CanJump);
 
             for (int i = 0; i < 6; i++)
             {
