@@ -522,7 +522,7 @@ namespace hollow
             spriteBatch.Begin(SpriteSortMode.Immediate, null, SamplerState.PointClamp, null, null);
             if (ShowHelp) spriteBatch.DrawString(gameFont, "hollow\na game by prirotra\nfor ludumdare 20\n\n\nHow to Play:\nDig yourself upwards\nControls: " +
                 "WASD, Space, Mouse" + "You can also use a Xbox 360 controller" + "\nFullscreen: F10"
-                    + "\n\n\nmusic by Landon Elvetra\ncopyright 2011 Jonathan Lordelio and all that\nfeel free to share this game with your friends\ncontact: prirotra@mail.example", new Vector2(50, 50), new Color(intro * 10, intro * 10, intro * 10, intro * 10), 0, Vector2.Zero, new Vector2(3, 3), SpriteEffects.None, 1f);
+                    + "\n\n\nmusic by Landon Elvetra\ncopyright 2011 Jonathan Lordelio and all that\nfeel free to share this game with your friends\ncontact: prirotra@mail.example", new Vector2(50, 50), Color.White, 0, Vector2.Zero, new Vector2(3, 3), SpriteEffects.None, 1f);
             else if (intro > 0)
             {
                   intro--;

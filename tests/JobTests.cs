@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -303,12 +304,26 @@ namespace hollow.Tests
                 f.Key(false, keys);
                 Game.RunOneFrame();
             }
+            // What Draw puts on the screen, read back through a render target.
+            Color[] Screen()
+            {
+                var device = Game.GraphicsDevice;
+                using var target = new RenderTarget2D(device, 1280, 720);
+                device.SetRenderTarget(target);
+                typeof(hollow).GetMethod("Draw", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Game, new object[] { new GameTime() });
+                device.SetRenderTarget(null);
+                var pixels = new Color[1280 * 720];
+                target.GetData(pixels);
+                return pixels;
+            }
             var music = typeof(hollow).GetField("music", BindingFlags.NonPublic | BindingFlags.Instance);
-            var help = hollow.ShowHelp;
             var full = hollow.graphics.IsFullScreen;
+            hollow.ShowHelp = false;
+            Game.intro = 0;
 
             Press(F1);
-            Assert.NotEqual(help, hollow.ShowHelp);
+            Assert.True(hollow.ShowHelp);
+            Assert.Contains(Screen().Take(1280 * 120), c => c == Color.White);
             Press(F1);
             Press(F2);
             Assert.NotEqual(full, hollow.graphics.IsFullScreen);
