@@ -80,7 +80,7 @@ namespace hollow
 
         public Vector2 ScreenSpaceToWorldSpace(Vector2 input)
         {
-            return (-Position + (((input) / Zoom) - Vector2.One / Zoom) - new Vector2(Origin.X, Origin.Y) / Zoom);
+            return (input - new Vector2(Origin.X, Origin.Y)) * Zoom + Position;
         }
 
         #endregion

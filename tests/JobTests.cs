@@ -165,6 +165,13 @@ namespace hollow.Tests
 
             Assert.Equal(expected.X, p.Aim.X, 4);
             Assert.Equal(expected.Y, p.Aim.Y, 4);
+
+            // The screen-to-world conversion agrees with the camera's matrix away from the origin.
+            Camera.A.Position = new Vector2(30, -40);
+            Camera.A.Update();
+            var world = Camera.A.ScreenSpaceToWorldSpace(new Vector2(900, 200));
+            Assert.Equal(hollow.MouseWorld.X, world.X, 3);
+            Assert.Equal(hollow.MouseWorld.Y, world.Y, 3);
         });
 
         [Fact]
