@@ -49,7 +49,7 @@ namespace hollow
             // Growing doubles the bounds. 'from' is the child slot the old root takes: 0 top-left,
             // 1 top-right, 2 bottom-left, 3 bottom-right. Slots 1 to 3 first move Min back by one
             // size so the old area lands in that slot.
-            Vector2 size = (Vector2)Dimensions.Size;
+            Vector2 size = Dimensions.Size;
 
             QuadBox oldRoot = root;
 
@@ -64,8 +64,8 @@ namespace hollow
                     Dimensions.Max.Y -= size.Y;
                     break;
                 case 3:
-                    Dimensions.Min -= (Vector2)size;
-                    Dimensions.Max -= (Vector2)size;
+                    Dimensions.Min -= size;
+                    Dimensions.Max -= size;
                     break;
             }
             // Adds one size to Max after the shift. Example: bounds (0,0)-(32,32) with from=3
@@ -91,7 +91,7 @@ namespace hollow
             if (root.C == null)
                 return;
 
-            Vector2 size = (Vector2)Dimensions.Size / 2;
+            Vector2 size = Dimensions.Size / 2;
             // Only the quadrant whose open interior holds Position is kept; a point on a dividing
             // line matches none of them.
             if(new AABB(Dimensions.Min, size).Intersects(Position))
@@ -223,7 +223,7 @@ namespace hollow
 
         public void RunCollision(ref AABB box, ref Vector2 velocity, ref Vector2 Position)
         {
-            root.RunCollision(ref box, (Vector2)Dimensions.Min, (Vector2)Dimensions.Size, ref velocity, ref Position);
+            root.RunCollision(ref box, Dimensions.Min, Dimensions.Size, ref velocity, ref Position);
         }
     }
 }
