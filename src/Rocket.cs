@@ -73,7 +73,7 @@ namespace hollow
  
 
             // Only cells in state 2 or above count as a hit.
-            if (box != null && box.State >= 2)
+            if (box != null && box.State >= QuadState.Solid)
             {
                 Random r = new Random();
 
