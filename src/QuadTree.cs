@@ -216,9 +216,9 @@ namespace hollow
             return root.GetBox(ref worldpos, Dimensions.Min, Dimensions.Size, out result);
         }
 
-        public bool GetBox(AABB worldpos, out QuadBox result)
+        public bool GetBox(AABB box, out QuadBox result)
         {
-            return root.GetBox(ref worldpos, Dimensions.Min, Dimensions.Size, out result);
+            return root.GetBox(ref box, Dimensions.Min, Dimensions.Size, out result);
         }
 
         public void RunCollision(ref AABB box, ref Vector2 velocity, ref Vector2 Position)
