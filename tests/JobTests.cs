@@ -11,7 +11,7 @@ using Xunit;
 namespace hollow.Tests
 {
     /// <summary>
-    /// One test a job of ../shared/jobs.md (numbered as there), through the running game.
+    /// One test for each job the game offers, through the running game.
     /// </summary>
     [Collection("game")]
     public class JobTests
@@ -77,7 +77,7 @@ namespace hollow.Tests
         }
 
         [Fact]
-        public void J01_Start_LoadsContentAndAudio_ThenTheIntroFadesIntoTheFirstStory() => f.Run(() =>
+        public void Start_LoadsContentAndAudio_ThenTheIntroFadesIntoTheFirstStory() => f.Run(() =>
         {
             Assert.All(new object[] { hollow.pixel, hollow.bob, hollow.cake, hollow.aim, hollow.gameFont, Pawn.texture }, Assert.NotNull);
             Assert.Equal(1280, hollow.graphics.PreferredBackBufferWidth);
@@ -98,7 +98,7 @@ namespace hollow.Tests
         });
 
         [Fact]
-        public void J02_World_ResetCutsTheStartCave_AndNoiseCutsLeaveRock() => f.Run(() =>
+        public void World_ResetCutsTheStartCave_AndNoiseCutsLeaveRock() => f.Run(() =>
         {
             Game.Reset();
             Assert.Equal(1, State(-15, -8));
@@ -110,7 +110,7 @@ namespace hollow.Tests
         });
 
         [Fact]
-        public void J03_Walk_DAndAMoveThePlayer_AndAWallStopsIt() => f.Run(() =>
+        public void Walk_DAndAMoveThePlayer_AndAWallStopsIt() => f.Run(() =>
         {
             var p = Arena();
             hollow.key = new KeyboardState(Keys.D);
@@ -125,7 +125,7 @@ namespace hollow.Tests
         });
 
         [Fact]
-        public void J03_Fall_ThePlayerLandsFlushOnTheFloor_AndStaysStill() => f.Run(() =>
+        public void Fall_ThePlayerLandsFlushOnTheFloor_AndStaysStill() => f.Run(() =>
         {
             var p = Arena();
             p.Dimensions = new AABB(0, -10, 5, 5);
@@ -142,7 +142,7 @@ namespace hollow.Tests
         });
 
         [Fact]
-        public void J04_Jump_AFreshWOnTheGroundJumps_ButNotInMidAir() => f.Run(() =>
+        public void Jump_AFreshWOnTheGroundJumps_ButNotInMidAir() => f.Run(() =>
         {
             var p = Arena();
             hollow.key = new KeyboardState(Keys.W);
@@ -154,7 +154,7 @@ namespace hollow.Tests
         });
 
         [Fact]
-        public void J05_Aim_FollowsTheMouseInWorldSpace() => f.Run(() =>
+        public void Aim_FollowsTheMouseInWorldSpace() => f.Run(() =>
         {
             var p = Arena();
             hollow.MouseAim = true;
@@ -175,7 +175,7 @@ namespace hollow.Tests
         });
 
         [Fact]
-        public void J06_Dig_ALeftClickShotTurnsTheGroundItHitsToAir() => f.Run(() =>
+        public void Dig_ALeftClickShotTurnsTheGroundItHitsToAir() => f.Run(() =>
         {
             var shot = Shoot(Arena(), new Vector2(0, 1), 1);
 
@@ -184,7 +184,7 @@ namespace hollow.Tests
         });
 
         [Fact]
-        public void J06_Dig_AShotLeavingTheWorldGrowsTheTreeTowardIt() => f.Run(() =>
+        public void Dig_AShotLeavingTheWorldGrowsTheTreeTowardIt() => f.Run(() =>
         {
             Arena();
             var shot = new Rocket(1) { Position = new Vector2(100, 3), Velocity = new Vector2(2, 0) };
@@ -195,7 +195,7 @@ namespace hollow.Tests
         });
 
         [Fact]
-        public void J07_Build_ARightClickShotFillsGroundWhereItLands_ButNotNextToThePlayer() => f.Run(() =>
+        public void Build_ARightClickShotFillsGroundWhereItLands_ButNotNextToThePlayer() => f.Run(() =>
         {
             var p = Arena();
             p.Dimensions = new AABB(-20, 3, 5, 5);
@@ -211,7 +211,7 @@ namespace hollow.Tests
         });
 
         [Fact]
-        public void J08_Elevation_IsMinusYOverEight_AndTheHighestIsKept() => f.Run(() =>
+        public void Elevation_IsMinusYOverEight_AndTheHighestIsKept() => f.Run(() =>
         {
             Arena();
             Player.Dimensions = new AABB(0, -800, 5, 5);
@@ -227,7 +227,7 @@ namespace hollow.Tests
         });
 
         [Fact]
-        public void J09_Story_ShowsItsLinesInOrder_AndAHeightStoryWaitsForTheClimb() => f.Run(() =>
+        public void Story_ShowsItsLinesInOrder_AndAHeightStoryWaitsForTheClimb() => f.Run(() =>
         {
             var story = new Storyteller(false) { "one", "two" } ;
             story.Enabled = true;
@@ -269,7 +269,7 @@ namespace hollow.Tests
         });
 
         [Fact]
-        public void J10_Ending_BackAtTheStartBobTellsTheHeight_ThenTheGunTurnsSuper() => f.Run(() =>
+        public void Ending_BackAtTheStartBobTellsTheHeight_ThenTheGunTurnsSuper() => f.Run(() =>
         {
             var bob = hollow.Stories[2];
             var lines = bob.ToArray();
@@ -301,7 +301,7 @@ namespace hollow.Tests
         });
 
         [Fact]
-        public void J11_J12_J13_F1Help_F2F10AltEnterFullscreen_EscapeLeaves_MMusic() => f.Run(() =>
+        public void F1Help_F2F10AltEnterFullscreen_EscapeLeaves_MMusic() => f.Run(() =>
         {
             const int F1 = 0x4000003A, F2 = 0x4000003B, F10 = 0x40000043, Enter = 13, LeftAlt = 0x400000E2, Escape = 27, M = 'm';
             void Press(params int[] keys)
@@ -347,7 +347,7 @@ namespace hollow.Tests
         });
 
         [Fact]
-        public void J13_Sounds_EveryCueThatTheGamePlaysIsInTheBank() => f.Run(() =>
+        public void Sounds_EveryCueThatTheGamePlaysIsInTheBank() => f.Run(() =>
         {
             foreach (var cue in new[] { "hollow", "blunt", "shoot", "jump", "fail", "build", "explode", "text" })
                 Audio.Active.PlayCue(cue);
@@ -366,7 +366,7 @@ namespace hollow.Tests
         [DllImport("SDL2")] static extern int SDL_JoystickSetVirtualAxis(IntPtr pad, int axis, short value);
 
         [Fact]
-        public void J14_Gamepad_DPadMoves_AJumps_TriggersDigAndBuild_RightStickAims() => f.Run(() =>
+        public void Gamepad_DPadMoves_AJumps_TriggersDigAndBuild_RightStickAims() => f.Run(() =>
         {
             const int A = 0, DPadRight = 14, RightY = 3, LeftTrigger = 4, RightTrigger = 5;
             var index = SDL_JoystickAttachVirtual(1, 6, 15, 0);
@@ -405,7 +405,7 @@ namespace hollow.Tests
         });
 
         [Fact]
-        public void J15_Upkeep_PastTwentyThousandCellsTheTreeKeepsThePlayersQuarter() => f.Run(() =>
+        public void Upkeep_PastTwentyThousandCellsTheTreeKeepsThePlayersQuarter() => f.Run(() =>
         {
             var p = Arena();
             p.Dimensions = new AABB(4, 3, 5, 5);
